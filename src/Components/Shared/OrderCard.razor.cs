@@ -37,7 +37,7 @@ public partial class OrderCard
     /// </summary>
     protected override void OnInitialized() => expanded = StartExpanded;
 
-    private string StatusClass => Order.Status switch
+    internal static string StatusClass(OrderStatus status) => status switch
     {
         OrderStatus.Pending => "text-bg-warning",
         OrderStatus.Cancelled => "text-bg-secondary",
