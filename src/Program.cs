@@ -9,6 +9,8 @@ using Microsoft.AspNetCore.Identity;
 using Microsoft.EntityFrameworkCore;
 
 var builder = WebApplication.CreateBuilder(args);
+// Serves the framework's own files, such as _framework/blazor.web.js, when run from the build output.
+builder.WebHost.UseStaticWebAssets();
 
 builder.Services.AddRazorComponents().AddInteractiveServerComponents();
 builder.Services.AddCascadingAuthenticationState();
@@ -53,7 +55,6 @@ using (var scope = app.Services.CreateScope())
     }
 }
 
-app.UseStaticFiles();
 app.UseAuthentication();
 app.UseAuthorization();
 app.UseAntiforgery();
@@ -66,6 +67,7 @@ app.MapGet("/returns/{kind:regex(^(photo|label|proof)$)}/{id:int}",
             : Results.NotFound())
     .RequireAuthorization();
 
+app.MapStaticAssets();
 app.MapRazorComponents<App>().AddInteractiveServerRenderMode();
 
 app.Run();
