@@ -8,7 +8,7 @@ public static class Fmt
 {
     private static readonly CultureInfo CI = CultureInfo.InvariantCulture;
     // South African Standard Time is UTC+2 all year: there is no daylight saving.
-    private static readonly TimeSpan Sast = TimeSpan.FromHours(2);
+    public static readonly TimeSpan Sast = TimeSpan.FromHours(2);
     private static readonly decimal VatRate = new StoreOptions().VatRate;
 
     /// <summary>Rand: 1234.5 gives "R1,234.50".</summary>

@@ -28,7 +28,7 @@ public class SiteThemeService(IDbContextFactory<AppDbContext> dbf)
 
     /// <summary>A hex colour; anything else falls back to the default, as it goes into CSS unencoded.</summary>
     public string PrimaryColour =>
-        Regex.IsMatch(Setting(ColourKey), "^#[0-9A-Fa-f]{3,8}$") ? Setting(ColourKey) : DefaultColour;
+        Setting(ColourKey) is var colour && Regex.IsMatch(colour, "^#[0-9A-Fa-f]{3,8}$") ? colour : DefaultColour;
 
     public string FaviconHref => Setting(FaviconKey) is { Length: > 0 } href ? href : DefaultFavicon;
 
