@@ -1,5 +1,6 @@
 using System.Globalization;
 using System.Linq;
+using BriviRio.Services;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 
@@ -26,7 +27,7 @@ public class BarChart : ComponentBase
     /// <summary>
     /// Non-money values keep at most one decimal: 12.34 becomes "12.3".
     /// </summary>
-    private string Fmt(decimal v) => Money ? Services.Fmt.R(v) : v.ToString("0.#", CI);
+    private string FormatValue(decimal v) => Money ? Fmt.R(v) : v.ToString("0.#", CI);
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
@@ -63,7 +64,7 @@ public class BarChart : ComponentBase
                 builder.CloseElement();
                 builder.OpenElement(13, "span");
                 builder.AddAttribute(14, "class", "hb-value");
-                builder.AddContent(15, Fmt(Values[i]));
+                builder.AddContent(15, FormatValue(Values[i]));
                 builder.CloseElement();
                 builder.CloseElement();
             }
@@ -109,7 +110,7 @@ public class BarChart : ComponentBase
             builder.OpenElement(30, "title");
             builder.AddContent(31, Labels[i]);
             builder.AddContent(32, ": ");
-            builder.AddContent(33, Fmt(Values[i]));
+            builder.AddContent(33, FormatValue(Values[i]));
             builder.CloseElement();
             builder.CloseElement();
 
