@@ -55,7 +55,7 @@ public class ReturnCard : ComponentBase
         busy = true;
         error = "";
         // Only the success flag and error text are used; the middle result is discarded.
-        var (ok, _, err) = await ReturnsSvc.RespondToOfferAsync(Request.Id, await UserId()!, accept);
+        var (ok, _, err) = await ReturnsSvc.RespondToOfferAsync(Request.Id, await UserId(), accept);
         busy = false;
         // A failure with no message still shows a generic error, so the alert is never empty.
         if (!ok) { error = err ?? "Something went wrong."; return; }
